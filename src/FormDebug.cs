@@ -10,6 +10,127 @@ namespace ALVATOR
 {
     public partial class FormDebug : Form
     {
+        private FormMain parentForm;
+        private int state = 0;
+        private int handshakeTimes = 0;
+        private bool saveAsFlg = false;
+        private string saveFileName = "";
+        private bool isEnterDebug = false;
+        private bool isDebuging = false;
+        private byte[] realTimeDebugData = new byte[4];
+        private int debugDataLen = 176;
+
+        // 调试数据表：每行一个频点，每列一个参数（调试数据中各占16字节）
+        private Label[] lblFreq = new Label[7];
+        private NumericUpDown[,] nudDebug = new NumericUpDown[7, 11];
+
+        public FormDebug(FormMain parent)
+        {
+            InitializeComponent();
+            parentForm = parent;
+
+            for (int k = 0; k < 11; k++)
+            {
+                Label label = new Label();
+                label.AutoSize = true;
+                label.Location = new Point(80 + 74 * k, 15);
+                label.Text = "参数" + (k + 1);
+                tabPage1.Controls.Add(label);
+            }
+            for (int i = 0; i < 7; i++)
+            {
+                lblFreq[i] = new Label();
+                lblFreq[i].AutoSize = true;
+                lblFreq[i].Location = new Point(10, 43 + 50 * i);
+                tabPage1.Controls.Add(lblFreq[i]);
+                for (int k = 0; k < 11; k++)
+                {
+                    nudDebug[i, k] = new NumericUpDown();
+                    nudDebug[i, k].Maximum = 255;
+                    nudDebug[i, k].Location = new Point(80 + 74 * k, 40 + 50 * i);
+                    nudDebug[i, k].Size = new Size(64, 21);
+                    nudDebug[i, k].Tag = 16 * k + i;
+                    nudDebug[i, k].ValueChanged += new EventHandler(nudDebug_ValueChanged);
+                    tabPage1.Controls.Add(nudDebug[i, k]);
+                }
+            }
+        }
+
+        private void FormDebug_Load(object sender, EventArgs e)
+        {
+            parentForm.freqBandChange = false;
+            cbFreqBand.SelectedIndex = parentForm.programData[parentForm.freqBandOffset];
+            parentForm.freqBandChange = true;
+            dispSet();
+            display();
+        }
+
+        private void display()
+        {
+            for (int i = 0; i < 7; i++)
+            {
+                for (int k = 0; k < 11; k++)
+                {
+                    nudDebug[i, k].Value = parentForm.programData[parentForm.debugDataOffset + (int)nudDebug[i, k].Tag];
+                }
+            }
+        }
+
+        private void nudDebug_ValueChanged(object sender, EventArgs e)
+        {
+            NumericUpDown nud = (NumericUpDown)sender;
+            int addr = parentForm.debugDataOffset + (int)nud.Tag;
+            parentForm.programData[addr] = (byte)nud.Value;
+            if (isDebuging)
+            {
+                realTimeDebugData[0] = (byte)'W';  //实时调试
+                realTimeDebugData[1] = (byte)(addr >> 8);
+                realTimeDebugData[2] = (byte)addr;
+                realTimeDebugData[3] = (byte)nud.Value;
+                parentForm.receiveLen = 0;
+                parentForm.sp_SendData(realTimeDebugData, realTimeDebugData.Length);
+                parentForm.sp_DataReceive(1);
+
+                if (parentForm.sp_IsEqual(parentForm.receivedData, "\u0006", 0, 1) && (parentForm.receiveLen == 1))
+                {
+                    return;
+                }
+                MessageBox.Show("无应答", "提示");
+            }
+        }
+
+        private void visibleRows(int rows)
+        {
+            for (int i = 0; i < 7; i++)
+            {
+                lblFreq[i].Visible = i < rows;
+                for (int k = 0; k < 11; k++)
+                {
+                    nudDebug[i, k].Visible = i < rows;
+                }
+            }
+        }
+
+        private void textRows(int startFreq, int stepFreq)
+        {
+            for (int i = 0; i < 7; i++)
+            {
+                lblFreq[i].Text = (startFreq + stepFreq * i) + "MHz";
+            }
+        }
+
+        private void visible134to176() { visibleRows(3); }
+        private void visible240to260() { visibleRows(2); }
+        private void visible330to390() { visibleRows(4); }
+        private void visible400to480() { visibleRows(5); }
+        private void visible400to520() { visibleRows(7); }
+
+        private void text134to176() { textRows(134, 21); }
+        private void text240to260() { textRows(240, 20); }
+        private void text330to390() { textRows(330, 20); }
+        private void text400to480() { textRows(400, 20); }
+        private void text400to520() { textRows(400, 20); }
+
         /// <summary>
         /// Resizes the form and moves the bottom row of controls for each band. Every band keeps
         /// the form 215 px taller than the tab control, with the controls 62 px above the form's
