@@ -1,5 +1,5 @@
 // Stand-in for the radio on the other end of the programming cable. It holds a 1024-byte
-// memory and answers the tuning window's serial protocol (../../../shared/DESIGN.md) from it:
+// memory and answers the tuning window's serial protocol (shared/DESIGN.md) from it:
 // reads return what it holds, writes and live tuning frames change it. It prints each command.
 // Run: mono Radio.exe PORT (with the LD_PRELOAD library ../ptyioctl.c on a pseudo-terminal).
 using System;
@@ -49,13 +49,10 @@ namespace RadioStandIn
                     {
                         byte hi = Next(), lo = Next(), value = Next();
                         if (command == 'W')
-                        {
                             memory[hi << 8 | lo] = value;
-                            Console.WriteLine("radio: live W 0x{0:x3} = {1}", hi << 8 | lo, value);
-                        }
                         else if (command == 'E')
                             mode = "idle";
-                        Console.WriteLine("radio: live " + (char)command);
+                        Console.WriteLine("radio: live {0} 0x{1:x3} {2}", (char)command, hi << 8 | lo, value);
                         Send(6);
                     }
                     else if (command == Signature[0])
