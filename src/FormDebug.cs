@@ -1158,7 +1158,7 @@ namespace ALVATOR
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
             {
                 string openFileName = openFileDialog1.FileName;
-                FileStream fs = new FileStream(openFileName, FileMode.Open);
+                FileStream fs = new FileStream(openFileName, FileMode.Open, FileAccess.Read);
 
                 // Only a file whose length is exactly debugDataLen is accepted. Its bytes
                 // overwrite programData from debugDataOffset onward.
