@@ -390,8 +390,8 @@ namespace ALVATOR
                             // After the 8-byte header the read jumps to 0x1b0 (432) and reads 176
                             // bytes, ending at 608. Four blocks of 32 and one of 16 cover that
                             // range.
-                            dataAddr = 0x1b0;
-                            readLen = 176;
+                            dataAddr = parentForm.debugDataOffset;
+                            readLen = debugDataLen;
                             parentForm.receiveLen = 0;
                             state = 3;
                             break;
@@ -636,8 +636,8 @@ namespace ALVATOR
                             progressBar2.Value += progressBar2.Step;
                             parentForm.sp_DataAppend(parentForm.programData, dataAddr, parentForm.receivedData, 4, dataLen);
 
-                            dataAddr = 0x1b0;
-                            writeLen = 176;
+                            dataAddr = parentForm.debugDataOffset;
+                            writeLen = debugDataLen;
                             parentForm.receiveLen = 0;
                             state = 3;
                             break;
@@ -692,7 +692,7 @@ namespace ALVATOR
                                 // After 0x1b0..0x25f, the 8 bytes at 976 (0x3d0) are written as a
                                 // separate frame. Bytes 0xd0, 0x03 are that address sent low byte
                                 // first.
-                                dataAddr = 976;
+                                dataAddr = parentForm.freqBandOffset;
                                 writeLen = 8;
                                 data[0] = (byte)'W';
                                 data[1] = 0xd0;
@@ -950,8 +950,8 @@ namespace ALVATOR
 
                             parentForm.sp_DataAppend(parentForm.programData, dataAddr, parentForm.receivedData, 4, dataLen);
 
-                            dataAddr = 0x1b0;
-                            readLen = 176;
+                            dataAddr = parentForm.debugDataOffset;
+                            readLen = debugDataLen;
                             parentForm.receiveLen = 0;
                             state = 3;
                             break;
