@@ -482,7 +482,7 @@ namespace ALVATOR
             {
                 parentForm.sp_Open();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 MessageBox.Show("打开串口失败！", "错误提示");
                 return;
@@ -562,7 +562,7 @@ namespace ALVATOR
                             {
                                 parentForm.sp.Close();
                             }
-                            catch (Exception e)
+                            catch (Exception)
                             {
                             }
                             return;
@@ -584,7 +584,7 @@ namespace ALVATOR
                             {
                                 parentForm.sp.Close();
                             }
-                            catch (Exception e)
+                            catch (Exception)
                             {
                             }
                             return;
@@ -609,7 +609,7 @@ namespace ALVATOR
                         {
                             parentForm.sp.Close();
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                         return;
@@ -650,7 +650,7 @@ namespace ALVATOR
                         {
                             parentForm.sp.Close();
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                         return;
@@ -715,7 +715,7 @@ namespace ALVATOR
                                         parentForm.sp.Close();
 
                                     }
-                                    catch (Exception s)
+                                    catch (Exception)
                                     {
                                     }
                                 }
@@ -730,7 +730,7 @@ namespace ALVATOR
                                         parentForm.sp.Close();
 
                                     }
-                                    catch (Exception s)
+                                    catch (Exception)
                                     {
                                     }
                                 }
@@ -747,7 +747,7 @@ namespace ALVATOR
                             parentForm.sp.Close();
 
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                         return;
@@ -770,7 +770,7 @@ namespace ALVATOR
 
                 parentForm.sp.Open();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 MessageBox.Show("打开串口失败！", "错误提示");
                 return;
@@ -874,7 +874,7 @@ namespace ALVATOR
                                 parentForm.sp.Close();
 
                             }
-                            catch (Exception e)
+                            catch (Exception)
                             {
                             }
                             return;
@@ -895,7 +895,7 @@ namespace ALVATOR
                             {
                                 parentForm.sp.Close();
                             }
-                            catch (Exception e)
+                            catch (Exception)
                             {
                             }
                             return;
@@ -921,7 +921,7 @@ namespace ALVATOR
                             {
                                 parentForm.sp.Close();
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
                             }
                             return;
@@ -965,7 +965,7 @@ namespace ALVATOR
                             parentForm.sp.Close();
 
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                         return;
@@ -1019,7 +1019,7 @@ namespace ALVATOR
                                     parentForm.sp.Close();
 
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                 }
                                 return;
@@ -1065,7 +1065,7 @@ namespace ALVATOR
                                     parentForm.sp.Close();
 
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                 }
                                 return;
@@ -1082,7 +1082,7 @@ namespace ALVATOR
                             parentForm.sp.Close();
 
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                         return;
@@ -1137,7 +1137,7 @@ namespace ALVATOR
                         parentForm.sp.Close();
 
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                     }
                 }
@@ -1192,7 +1192,7 @@ namespace ALVATOR
 
                     parentForm.sp.Open();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     MessageBox.Show("打开串口失败！", "错误提示");
                     return;
@@ -1229,7 +1229,7 @@ namespace ALVATOR
                         parentForm.sp.Close();
 
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                     }
                 }
