@@ -630,7 +630,7 @@ namespace ALVATOR
                         parentForm.sp_SendData(data, 4);
 
                         parentForm.sp_DataReceive(dataLen + 4);
-                        if ((parentForm.receiveLen == dataLen + 4) && parentForm.receivedData[0] == (byte)'W'
+                        if ((parentForm.receiveLen == dataLen + 4) && parentForm.receivedData[0] == 'W'
                             && parentForm.receivedData[1] == data[1] && parentForm.receivedData[2] == data[2] && parentForm.receivedData[3] == data[3])
                         {
                             progressBar2.Value += progressBar2.Step;
